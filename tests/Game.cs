@@ -29,7 +29,7 @@ internal static class Game
         Hero.All.Clear();
         Settlement.All.Clear();
         CampaignTime.Now = default;
-        new Harmony("tests").UnpatchAll("mod.bannerlord.ixrato");
+        new Harmony("tests").UnpatchAll();
         typeof(MBSubModuleBase).GetMethod("OnSubModuleLoad", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(new SubModule(), null);
     }
 
