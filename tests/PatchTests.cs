@@ -82,9 +82,10 @@ public class PatchTests
     [InlineData(true, "home", "a town")]
     [InlineData(false, "", "a town")]
     [InlineData(false, "a town", "b town")]
-    public void WandererStandsInItsHomeOrAFreeTown(bool homeIsTown, string onCooldown, string expected)
+    [InlineData(false, "b town", "a town", "c")] // no settlement of culture c, so no home
+    public void WandererStandsInItsHomeOrAFreeTown(bool homeIsTown, string onCooldown, string expected, string culture = "a")
     {
-        UrbanCharactersCampaignBehavior behavior = DueCampaign("2", "True", Template);
+        UrbanCharactersCampaignBehavior behavior = DueCampaign("2", "True", new CharacterObject { Name = new TextObject("Ada"), Culture = culture });
         AddSettlement("home", "a", homeIsTown);
         AddSettlement("a town", "a");
         // Many towns of another culture, so that a pick that ignores the culture shows.

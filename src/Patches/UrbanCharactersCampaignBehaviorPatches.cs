@@ -116,7 +116,7 @@ namespace CompanionSpawnImprovement.Patches
                 Settlement settlement = null;
                 // The home settlement is used only when it is a town or castle that has no
                 // companion currently on cooldown; otherwise an unused town is chosen instead.
-                if ((hero.HomeSettlement.IsTown || hero.HomeSettlement.IsCastle) && !_companionSettlements.ContainsKey(hero.HomeSettlement))
+                if (hero.HomeSettlement != null && (hero.HomeSettlement.IsTown || hero.HomeSettlement.IsCastle) && !_companionSettlements.ContainsKey(hero.HomeSettlement))
                 {
                     settlement = hero.HomeSettlement;
                 }
@@ -124,7 +124,7 @@ namespace CompanionSpawnImprovement.Patches
                 {
                     // 故郷がない場合、初期拠点が故郷の場所が別の場所で、その場所も使われてる場合は、同じ地方の未使用の都市を使用する
                     // それも叶わぬ場合はランダムな未使用の都市を使用する
-                    var settlements = Settlement.All.Where((x) => x.IsTown && _companionSettlements.ContainsKey(x) == false && x.Culture == hero.HomeSettlement.Culture);
+                    var settlements = Settlement.All.Where((x) => x.IsTown && _companionSettlements.ContainsKey(x) == false && x.Culture == hero.HomeSettlement?.Culture);
                     if (settlements != null && settlements.Count() > 0)
                     {
                         settlement = settlements.GetRandomElement();

@@ -124,7 +124,7 @@ namespace TaleWorlds.CampaignSystem.SandBox.CampaignBehaviors
             SpawnNotablesIfNeeded();
         }
 
-        /// <summary>Creates a wanderer from the template, at home in the first settlement of its culture.</summary>
+        /// <summary>Creates a wanderer from the template, at home in the first settlement of its culture, or homeless when it has none.</summary>
         private void CreateCompanion(CharacterObject companionTemplate)
         {
             Hero hero = new Hero
@@ -132,7 +132,7 @@ namespace TaleWorlds.CampaignSystem.SandBox.CampaignBehaviors
                 Name = companionTemplate.Name,
                 IsWanderer = true,
                 Template = companionTemplate,
-                HomeSettlement = Settlement.All.First(x => x.Culture == companionTemplate.Culture),
+                HomeSettlement = Settlement.All.FirstOrDefault(x => x.Culture == companionTemplate.Culture),
             };
             Hero.All.Add(hero);
             _companions.Add(hero);
