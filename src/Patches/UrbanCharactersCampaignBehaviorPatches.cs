@@ -85,11 +85,11 @@ namespace CompanionSpawnImprovement.Patches
             {
                 // Collects the templates of wanderers already in the world, so that characters
                 // never seen yet can be preferred.
-                var unexistsTemplates = Hero.All.Where((x) => x.IsWanderer && x.IsTemplate == false).Select((x) => x.Template).Distinct();
+                var existingTemplates = Hero.All.Where((x) => x.IsWanderer && x.IsTemplate == false).Select((x) => x.Template).Distinct();
                 CharacterObject specialCharacterObject = null;
 
                 // 登場していないノンネームドを優先でシャッフルして最初のキャラクターを取得する
-                var unappearedTemplates = _companionTemplates.Where((x) => _companions.Contains(x.HeroObject) == false).Where((x) => unexistsTemplates.Contains(x) == false);
+                var unappearedTemplates = _companionTemplates.Where((x) => _companions.Contains(x.HeroObject) == false).Where((x) => existingTemplates.Contains(x) == false);
 
                 // When no unseen template is left, or the preference is off, the
                 // specialCharacterObject stays null and the fallback below picks any template.
