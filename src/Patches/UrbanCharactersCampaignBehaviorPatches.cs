@@ -23,7 +23,6 @@ namespace CompanionSpawnImprovement.Patches
             {
                 Type type = typeof(UrbanCharactersCampaignBehavior);
                 FieldInfo fieldInfoNextRandomCompanionSpawnDate = type.GetField("_nextRandomCompanionSpawnDate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.InvokeMethod);
-                CampaignTime _nextRandomCompanionSpawnDate = (CampaignTime)fieldInfoNextRandomCompanionSpawnDate.GetValue(__instance);
                 // Pushes the first spawn out by the configured number of weeks, at 6.9 days per
                 // week; with the default of 3 that is 20.7 days.
                 fieldInfoNextRandomCompanionSpawnDate.SetValue(__instance, CampaignTime.DaysFromNow(CompanionSpawnImprovementConfig.SpawnInterval * 6.9f));
@@ -54,9 +53,6 @@ namespace CompanionSpawnImprovement.Patches
             FieldInfo fieldInfoNextRandomCompanionSpawnDate = type.GetField("_nextRandomCompanionSpawnDate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.InvokeMethod);
             var _nextRandomCompanionSpawnDate = (CampaignTime)fieldInfoNextRandomCompanionSpawnDate.GetValue(__instance);
 
-            FieldInfo fieldInfoRandomCompanionSpawnFrequencyInWeeks = type.GetField("_randomCompanionSpawnFrequencyInWeeks", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.InvokeMethod);
-            var _randomCompanionSpawnFrequencyInWeeks = (float)fieldInfoRandomCompanionSpawnFrequencyInWeeks.GetValue(__instance);
-
             FieldInfo _companionSpawnCooldownForSettlementInWeeksFieldInfo = type.GetField("_companionSpawnCooldownForSettlementInWeeks", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.InvokeMethod);
             var _companionSpawnCooldownForSettlementInWeeks = (float)_companionSpawnCooldownForSettlementInWeeksFieldInfo.GetValue(__instance);
 
@@ -67,8 +63,7 @@ namespace CompanionSpawnImprovement.Patches
             // the loop.
             foreach (var item in new Dictionary<Settlement, CampaignTime>(_companionSettlements))
             {
-                CampaignTime campaignTime = item.Value;
-                if (campaignTime.ElapsedWeeksUntilNow > _companionSpawnCooldownForSettlementInWeeks)
+                if (item.Value.ElapsedWeeksUntilNow > _companionSpawnCooldownForSettlementInWeeks)
                 {
                     _companionSettlements.Remove(item.Key);
                 }
