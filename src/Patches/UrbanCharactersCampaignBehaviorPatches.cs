@@ -53,8 +53,8 @@ namespace CompanionSpawnImprovement.Patches
             FieldInfo fieldInfoNextRandomCompanionSpawnDate = type.GetField("_nextRandomCompanionSpawnDate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.InvokeMethod);
             var _nextRandomCompanionSpawnDate = (CampaignTime)fieldInfoNextRandomCompanionSpawnDate.GetValue(__instance);
 
-            FieldInfo _companionSpawnCooldownForSettlementInWeeksFieldInfo = type.GetField("_companionSpawnCooldownForSettlementInWeeks", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.InvokeMethod);
-            var _companionSpawnCooldownForSettlementInWeeks = (float)_companionSpawnCooldownForSettlementInWeeksFieldInfo.GetValue(__instance);
+            FieldInfo fieldInfoCompanionSpawnCooldownForSettlementInWeeks = type.GetField("_companionSpawnCooldownForSettlementInWeeks", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.InvokeMethod);
+            var _companionSpawnCooldownForSettlementInWeeks = (float)fieldInfoCompanionSpawnCooldownForSettlementInWeeks.GetValue(__instance);
 
             MethodInfo methodInfoCreateCompanion = type.GetMethod("CreateCompanion", BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic);
             MethodInfo methodInfoSpawnNotablesIfNeeded = type.GetMethod("SpawnNotablesIfNeeded", BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.NonPublic);
