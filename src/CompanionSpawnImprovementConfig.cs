@@ -31,14 +31,13 @@ namespace CompanionSpawnImprovement
             {
                 try
                 {
-                    XElement configFile = XDocument.Load(_configFile).Root;
+                    XElement config = XDocument.Load(_configFile).Root;
                     // Each explicit cast throws when the element is missing or its text cannot be
                     // parsed, so any absent or malformed key makes the whole file count as
                     // invalid.
-                    bool priorityNonAppearSuffix = (bool)configFile.Element("priority_nonappear_suffix");
-                    PriorityNonAppearSuffix = priorityNonAppearSuffix;
+                    PriorityNonAppearSuffix = (bool)config.Element("priority_nonappear_suffix");
 
-                    int spawnInterval = (int)configFile.Element("spawn_interval");
+                    int spawnInterval = (int)config.Element("spawn_interval");
                     // Values of 0 or less are not raised to 1: a negative interval is stored as
                     // is, and the patches treat any interval of 0 or below as "never spawn".
                     if (0 <= spawnInterval && spawnInterval < 1)
@@ -54,12 +53,11 @@ namespace CompanionSpawnImprovement
                         SpawnInterval = spawnInterval;
                     }
 
-                    bool notifyCompanionSpawns = (bool)configFile.Element("notify_companion_spawns");
-                    NotifyCompanionSpawns = notifyCompanionSpawns;
+                    NotifyCompanionSpawns = (bool)config.Element("notify_companion_spawns");
 
                     // A missing element casts to null here, which makes the ToUpper call throw and
                     // sends control to the catch below.
-                    string notificationColor = (string)configFile.Element("notificationColor");
+                    string notificationColor = (string)config.Element("notificationColor");
                     string[] colors = { "Gray", "Red", "Yellow", "Green", "Blue", "Cyan", "Magenta", "Black", "White" };
                     foreach (string color in colors)
                     {
@@ -103,8 +101,7 @@ namespace CompanionSpawnImprovement
                         }
                     }
 
-                    bool isShowNotificationColorSample = (bool)configFile.Element("show_message_color_test_on_mainmenu");
-                    IsShowNotificationColorSample = isShowNotificationColorSample;
+                    IsShowNotificationColorSample = (bool)config.Element("show_message_color_test_on_mainmenu");
 
                 }
                 catch
