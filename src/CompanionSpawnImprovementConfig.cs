@@ -38,8 +38,8 @@ namespace CompanionSpawnImprovement
                     PriorityNonAppearSuffix = (bool)config.Element("priority_nonappear_suffix");
 
                     int spawnInterval = (int)config.Element("spawn_interval");
-                    // Values of 0 or less are not raised to 1: a negative interval is stored as
-                    // is, and the patches treat any interval of 0 or below as "never spawn".
+                    // Only 0 is raised to 1: a negative interval is stored as is, and the
+                    // patches treat any interval of 0 or below as "never spawn".
                     if (0 <= spawnInterval && spawnInterval < 1)
                     {
                         SpawnInterval = 1;
@@ -132,7 +132,7 @@ namespace CompanionSpawnImprovement
             // those back.
             writer.WriteElementString("notify_companion_spawns", NotifyCompanionSpawns.ToString());
             writer.WriteElementString("priority_nonappear_suffix", PriorityNonAppearSuffix.ToString());
-            writer.WriteElementString("notificationColor", NotificationColorString.ToString());
+            writer.WriteElementString("notificationColor", NotificationColorString);
             writer.WriteElementString("show_message_color_test_on_mainmenu", IsShowNotificationColorSample.ToString());
             writer.WriteEndElement();
             writer.Close();
